@@ -29,7 +29,7 @@ namespace AimoFX
     /// </summary>
     public class Engine
     {
-        public static Devices  Devs;
+        public static Devices.Devices  Devs;
         public static Size FrameSize;
         /// <summary>
         /// Frame period in milliseconds. Render threads sleep this value cast to int (33) or that
@@ -107,7 +107,7 @@ namespace AimoFX
             Logger.Write(Logger.Level.INFO, VERSION);
             Logger.Write(Logger.Level.DEBUG, "InitEngine({0})", frameSize);
             FrameSize = frameSize;
-            Devs = new Devices();
+            Devs = new Devices.Devices();
             devicePidDictionary = new Dictionary<string, Device>();
             engineInitialized=true;
         }
