@@ -22,6 +22,9 @@ namespace AimoFX
         /// </summary>
         public byte A { get; set; }
 
+        /// <summary>
+        /// A colour from its channels.
+        /// </summary>
         public Color(byte r, byte g, byte b, byte a)
         {
             R = r;

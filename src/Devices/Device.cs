@@ -17,6 +17,9 @@ namespace AimoFX.Devices
         /// </summary>
         public string Pid;
         public DeviceType Type;
+        /// <summary>
+        /// The order of the colour channels the device receives.
+        /// </summary>
         public ColorSpace ColorSpace;
         /// <summary>
         /// Maps an LED number to the index of its point.
@@ -38,10 +41,16 @@ namespace AimoFX.Devices
         /// Cleared by Engine.UpdateDevices for devices it does not list.
         /// </summary>
         public bool IsUsable = true;
+        /// <summary>
+        /// Set by Init when the wrapper can drive the device.
+        /// </summary>
         public bool Initialized;
         public Wrapper Wrapper;
         public Projector Projector;
 
+        /// <summary>
+        /// A device with a wrapper that is not pseudo.
+        /// </summary>
         public Device()
         {
             // Every listed device has a wrapper, so Engine.ReInitDevices reaches those never initialised.

@@ -20,6 +20,9 @@ namespace AimoFX.Devices
         /// </summary>
         public List<Device> ConnectedDevices;
 
+        /// <summary>
+        /// Reads the embedded device list and asks the USB bus which devices are connected.
+        /// </summary>
         public Devices()
         {
             JSONNode list;

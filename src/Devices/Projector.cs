@@ -36,6 +36,9 @@ namespace AimoFX.Devices
             }
         }
 
+        /// <summary>
+        /// Places the device's LEDs, whole or partial as the device says.
+        /// </summary>
         public Projector(Device device)
         {
             this.device = device;

@@ -17,6 +17,9 @@ namespace AimoFX.Devices
         /// </summary>
         public byte[] ByteArray { get; private set; }
 
+        /// <summary>
+        /// A wrapper for the device; ByteArray is set by Init.
+        /// </summary>
         public Wrapper(Device device, bool pseudo)
         {
             this.device = device;
