@@ -22,6 +22,9 @@ namespace AimoFX
 
         private static readonly object fileLock = new object();
         private static string logFile;
+        /// <summary>
+        /// NOTHING until Init, so nothing is written before it.
+        /// </summary>
         private static Level logLevel = Level.NOTHING;
 
         /// <summary>
@@ -52,7 +55,7 @@ namespace AimoFX
         /// </summary>
         public static void Write(Level level, object message)
         {
-            if (!Initialized || logLevel == Level.NOTHING || level > logLevel)
+            if (logLevel == Level.NOTHING || level > logLevel)
                 return;
             lock (fileLock)
             {
