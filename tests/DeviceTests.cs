@@ -20,6 +20,16 @@ namespace AimoFX.Tests
             return Engine.Devs.AllDevices.Single(d => d.Pid == pid);
         }
 
+        /// <summary>
+        /// Initialises the keyboard alone and waits until a direct render has lit its LEDs.
+        /// </summary>
+        private static void LightKeyboard(bool pseudo)
+        {
+            Engine.InitDevices(new[] { Keyboard }, 1, pseudo);
+            Engine.RenderDirectly(Enumerable.Repeat((byte)5, 24).ToArray(), Enumerable.Repeat((byte)5, 8).ToArray(), "39D0", pseudo);
+            Assert.True(Wait.Until(() => Engine.GetLedData("39D0").Any(b => b != 0)));
+        }
+
         [Fact]
         public void InitDevices_NullInitialisesExactlyTheConnectedDevices()
         {
@@ -104,9 +114,7 @@ namespace AimoFX.Tests
         public void ResetDevices_TurnsTheLedsOfConnectedDevicesOff()
         {
             Start("39D0");
-            Engine.InitDevices(new[] { Keyboard });
-            Engine.RenderDirectly(Enumerable.Repeat((byte)5, 24).ToArray(), Enumerable.Repeat((byte)5, 8).ToArray(), "39D0");
-            Assert.True(Wait.Until(() => Engine.GetLedData("39D0").Any(b => b != 0)));
+            LightKeyboard(false);
 
             Engine.ResetDevices();
 
@@ -118,9 +126,7 @@ namespace AimoFX.Tests
         public void ReInitDevices_InitialisesEveryRegisteredWrapperAgain()
         {
             Start("");
-            Engine.InitDevices(new[] { Keyboard }, 1, true);
-            Engine.RenderDirectly(Enumerable.Repeat((byte)5, 24).ToArray(), Enumerable.Repeat((byte)5, 8).ToArray(), "39D0", true);
-            Assert.True(Wait.Until(() => Engine.GetLedData("39D0").Any(b => b != 0)));
+            LightKeyboard(true);
 
             Engine.ReInitDevices();
 
