@@ -208,6 +208,9 @@ namespace AimoFX
                 }
             }
 
+            // The threads of an earlier call are stopped before the devices are initialised again.
+            rendering?.StopRendering();
+
             // A null array, or a first element of -1, initialises every connected device. One
             // device failing does not stop the others.
             if (pids == null || pids[0] == -1)
@@ -308,7 +311,7 @@ namespace AimoFX
 
             // The old threads are stopped before the devices are re-initialised for the new
             // Rendering.
-            rendering.StopRendering();
+            rendering?.StopRendering();
 
             var devicesToRegister = new List<Device>();
 
@@ -430,6 +433,11 @@ namespace AimoFX
                 }
             }
 
+            // With no point at all the bounds are still inverted, and the size is 0 by 0.
+            if (actualHighestX < actualLowestX)
+            {
+                return new Size(0, 0);
+            }
             return new Size(actualHighestX - actualLowestX, actualHighestY - actualLowestY);
         }
 
@@ -465,6 +473,10 @@ namespace AimoFX
                     if (p.Y > actualHighestY)
                         actualHighestY = p.Y;
                 }
+            }
+            if (actualHighestX < actualLowestX)
+            {
+                return new Rect(0, 0, 0, 0);
             }
             return new Rect(actualLowestX, actualLowestY, actualHighestX - actualLowestX, actualHighestY - actualLowestY);
         }

@@ -77,9 +77,9 @@ namespace AimoFX
         /// <returns></returns>
         public static System.Drawing.Image ImageFromRawBgraArray(this byte[] arr, int width, int height, string fName)
         {
-            // The bytes are copied in one block from Scan0, ignoring row padding. Rows only line
-            // up when width*3 is a multiple of 4, and arr must not exceed stride times height.
-            Bitmap bmp = new Bitmap(width, height, PixelFormat.Format24bppRgb);
+            // The bytes are copied in one block from Scan0. At 4 bytes a pixel the rows have no
+            // padding, and arr must not exceed width*height*4 bytes.
+            Bitmap bmp = new Bitmap(width, height, PixelFormat.Format32bppArgb);
             Rectangle rect = new Rectangle(0, 0, width, height);
             BitmapData bmpData = bmp.LockBits(rect, ImageLockMode.ReadWrite, bmp.PixelFormat);
             IntPtr ptr = bmpData.Scan0;

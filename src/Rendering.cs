@@ -73,17 +73,17 @@ namespace AimoFX
         {
             mut.WaitOne();
             isStarted = false;
-            mut.ReleaseMutex();
             foreach (Device dev in Devices)
             {
-                // Only threads that are Running are aborted. Threads that are sleeping or never
-                // started stay as they are.
-                if (deviceThreads[dev].ThreadState == ThreadState.Running)
+                // Every thread that has started and not ended is aborted, sleeping or not. mut is
+                // held meanwhile, so no thread is aborted while it holds mut.
+                if (deviceThreads[dev].IsAlive)
                 {
                     deviceThreads[dev].Abort();
                     deviceThreads[dev].Join();
                 }
             }
+            mut.ReleaseMutex();
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace AimoFX
                     // share or alter the caller's array.
                     deviceFrameQueueDictionary2Dim[dev].Enqueue((Color[,])frame.Clone());
                     mut.ReleaseMutex();
-                    if (deviceThreads[dev].ThreadState == ThreadState.Unstarted)
+                    if (IsStarted && deviceThreads[dev].ThreadState == ThreadState.Unstarted)
                     {
                         deviceThreads[dev].Start();
                     }
@@ -138,7 +138,7 @@ namespace AimoFX
                     mut.WaitOne();
                     deviceFrameQueueDictionary1Dim[dev].Enqueue((Color[])frame.Clone());
                     mut.ReleaseMutex();
-                    if (deviceThreads[dev].ThreadState == ThreadState.Unstarted)
+                    if (IsStarted && deviceThreads[dev].ThreadState == ThreadState.Unstarted)
                     {
                         deviceThreads[dev].Start();
                     }

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using System.Windows;
+using AimoFX.Devices;
 using Xunit;
 
 // Engine is static: the tests share it and run one at a time.
@@ -66,6 +69,29 @@ namespace AimoFX.Tests
             Assert.Contains("INFO Keyboard", log);
             Assert.DoesNotContain("Mouse", log);
             Assert.DoesNotContain("DEBUG", log);
+        }
+
+        [Fact]
+        public void Rendering_StartsItsThreadsOnStartRenderingAndStopsThemAsleepOrNot()
+        {
+            Environment.SetEnvironmentVariable("CONNECTED_PIDS", "");
+            Engine.InitEngine(2, 1);
+            Engine.InitDevices(new[] { Pids.Keyboard }, 1, true);
+            var rendering = new Rendering(new List<Device>(Engine.Devs.AllDevices.Where(d => d.Pid == "39D0")), 1, true);
+            Color[] red = { new Color(255, 0, 0, 255), new Color(255, 0, 0, 255) };
+
+            // A frame queued before the start waits for it.
+            rendering.Render(red);
+            Thread.Sleep(200);
+            rendering.StartRendering();
+            Assert.True(Wait.Until(() => Engine.GetLedData("39D0")[0] == 255));
+
+            // The stopped threads are gone, so no frame is rendered after a new start.
+            rendering.StopRendering();
+            rendering.StartRendering();
+            rendering.Render(new[] { new Color(0, 0, 255, 255), new Color(0, 0, 255, 255) });
+            Thread.Sleep(200);
+            Assert.Equal(255, Engine.GetLedData("39D0")[0]);
         }
     }
 }

@@ -140,6 +140,8 @@ namespace AimoFX.Tests
             Start(101, 101, 1, Keyboard);
             Assert.Equal(new Rect(0, 0, 100, 100), Engine.GetRectOfActualFrame(new[] { "39D0" }));
             Assert.Equal(new Size(100, 100), Engine.GetSizeOfActualFrame(new[] { "39D0" }));
+            Assert.Equal(new Rect(0, 0, 0, 0), Engine.GetRectOfActualFrame(new[] { "FFFF" }));
+            Assert.Equal(new Size(0, 0), Engine.GetSizeOfActualFrame(new[] { "FFFF" }));
         }
 
         [Fact]
@@ -154,6 +156,16 @@ namespace AimoFX.Tests
             string leds = "# X     X     X     X # ";
             string empty = "# " + new string(' ', 20) + "# ";
             Assert.Equal(new[] { border, leds, empty, empty, empty, leds, border }, File.ReadAllLines(file));
+        }
+
+        [Fact]
+        public void ImageFromRawBgraArray_TakesFourBytesAPixel()
+        {
+            byte[] bgra = { 1, 2, 3, 255, 4, 5, 6, 255 };
+
+            var image = (System.Drawing.Bitmap)bgra.ImageFromRawBgraArray(2, 1, null);
+
+            Assert.Equal(System.Drawing.Color.FromArgb(255, 6, 5, 4), image.GetPixel(1, 0));
         }
     }
 }
