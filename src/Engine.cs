@@ -47,7 +47,6 @@ namespace AimoFX
         public static string VERSION
         {
             get { return FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).FileVersion; }
-            private set { }
         }
         #region init
         /// <summary>
@@ -91,7 +90,7 @@ namespace AimoFX
         /// </summary>
         public static void InitEngine(Size frameSize, bool useLogging = false)
         {
-            Console.WriteLine($"Engine.Init()");
+            Console.WriteLine("Engine.Init()");
             if (!Logger.Initialized)
             {
                 if (useLogging)
