@@ -171,7 +171,7 @@ namespace AimoFX
         }
         #endregion
 
-        #region initand update device list
+        #region init and update device list
         /// <summary>
         /// Can be used to initialize only one 14800 or all connected device(s)
         /// </summary>
