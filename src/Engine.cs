@@ -638,9 +638,8 @@ namespace AimoFX
 
             for (int i = 0; i < (FrameSize.Height * FrameSize.Width); i++)
             {
-                Color pixel = new Color(bFrame[iterator], bFrame[iterator + 1], bFrame[iterator + 2], bFrame[iterator + 3]);
+                pFrame[i] = new Color(bFrame[iterator], bFrame[iterator + 1], bFrame[iterator + 2], bFrame[iterator + 3]);
                 iterator += 4;
-                pFrame[i] = pixel;
             }
             if (!rendering.IsStarted)
             {
